@@ -74,10 +74,10 @@ namespace C_Zip
                 for (int i = zip.Count - 1; i >= 0; i--)
                 {
                     ZipEntry entry = zip[i];
-                    // This is a substring match on the parent name, so it removes every entry
-                    // whose path contains ParentFolderInZip, not only this folder. The loop runs
+                    // Entries are chosen by FolderNameInZip, as UnZipELTFolderToWorkArea chooses
+                    // them, so the other folders under ParentFolderInZip stay. The loop runs
                     // backwards so that removing an entry does not shift entries not yet visited.
-                    if (entry.FileName.Contains(ParentFolderInZip))
+                    if (entry.FileName.Contains(FolderNameInZip))
                         zip.RemoveEntry(entry.FileName);
                 }
                 zip.AddDirectory(FolderPathToBackup, path);

@@ -164,14 +164,24 @@ namespace TeldeMex.Tests
         }
 
         [Fact]
-        public void BackUpFolder_ThenRestoreIt_LiftsItToTheWorkArea()
+        public void BackUpFolder_ReplacesOnlyThatFolder_ThenRestoreLiftsItToTheWorkArea()
         {
-            string ZipPath = NewZip("elt.zip", "", WriteFile("readme.txt", "R"));
+            string ZipPath = Path.Combine(Dir, "elt.zip");
+            using (ZipFile zip = new ZipFile())
+            {
+                zip.AddEntry("Tools/Custom/c.txt", "C");
+                zip.AddEntry("Tools/Default/old.txt", "O");
+                zip.AddEntry("readme.txt", "R");
+                zip.Save(ZipPath);
+            }
             string Source = Path.GetDirectoryName(WriteFile(Path.Combine("Default", "sub", "new.txt"), "N"));
             Source = Path.GetDirectoryName(Source);
             Zip.BackUpFolderToEltAndDelete(Source, "Default", "Tools", ZipPath, true);
             Assert.False(Directory.Exists(Source));
-            Assert.Contains("Tools/Default/sub/new.txt", EntryNames(ZipPath));
+            List<string> Names = EntryNames(ZipPath);
+            Assert.Contains("Tools/Default/sub/new.txt", Names);
+            Assert.Contains("Tools/Custom/c.txt", Names);
+            Assert.DoesNotContain("Tools/Default/old.txt", Names);
 
             string WorkArea = Path.Combine(Dir, "work");
             WriteFile(Path.Combine("work", "Default", "mine.txt"), "M");
