@@ -46,7 +46,8 @@ namespace TeldeMex.Tests
         [Fact]
         public void GetCPUID_GivesOneIdPerProcessor_AndGetFirstCPUIDANumber()
         {
-            Assert.Equal(Environment.ProcessorCount, Lic.GetCPUID().Count(Id => Id != ""));
+            int Processors = File.ReadAllLines("/proc/cpuinfo").Count(Line => Line.StartsWith("processor"));
+            Assert.Equal(Processors, Lic.GetCPUID().Count(Id => Id != ""));
             Assert.True(long.TryParse(Lic.GetFirstCPUID(), out long Unused));
         }
 

@@ -174,8 +174,8 @@ namespace TeldeMex.Tests
                 zip.AddEntry("readme.txt", "R");
                 zip.Save(ZipPath);
             }
-            string Source = Path.GetDirectoryName(WriteFile(Path.Combine("Default", "sub", "new.txt"), "N"));
-            Source = Path.GetDirectoryName(Source);
+            WriteFile(Path.Combine("Default", "sub", "new.txt"), "N");
+            string Source = Path.Combine(Dir, "Default");
             Zip.BackUpFolderToEltAndDelete(Source, "Default", "Tools", ZipPath, true);
             Assert.False(Directory.Exists(Source));
             List<string> Names = EntryNames(ZipPath);
