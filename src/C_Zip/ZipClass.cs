@@ -74,10 +74,10 @@ namespace C_Zip
                 for (int i = zip.Count - 1; i >= 0; i--)
                 {
                     ZipEntry entry = zip[i];
-                    // Entries are chosen by FolderNameInZip, as UnZipELTFolderToWorkArea chooses
-                    // them, so the other folders under ParentFolderInZip stay. The loop runs
-                    // backwards so that removing an entry does not shift entries not yet visited.
-                    if (entry.FileName.Contains(FolderNameInZip))
+                    // Only the entries under Parent/Name/ are removed, so the other folders under
+                    // ParentFolderInZip stay. The loop runs backwards so that removing an entry
+                    // does not shift entries not yet visited.
+                    if (entry.FileName.StartsWith(path.Replace("\\", "/") + "/"))
                         zip.RemoveEntry(entry.FileName);
                 }
                 zip.AddDirectory(FolderPathToBackup, path);
@@ -188,8 +188,8 @@ namespace C_Zip
         }
 
         /// <summary>
-        /// Same as the overload above, but the password is set on the archive before UpdateItem, so
-        /// the updated entry is written with it.
+        /// Same as the overload above, but the password and AES-256 are set on the archive before
+        /// UpdateItem, so the updated entry is written with them.
         /// </summary>
         public void AddFileToOldZipFile(string File, string ZipFileName, string ZipComment, string Pass)
         {
@@ -217,6 +217,7 @@ namespace C_Zip
             using (ZipFile zip = ZipFile.Read(ZipFileName))
             {
                 zip.Password = Pass;
+                zip.Encryption = EncryptionAlgorithm.WinZipAes256;
                 zip.UpdateItem(File, "");
                 zip.Comment = ZipComment;
                 zip.Save();

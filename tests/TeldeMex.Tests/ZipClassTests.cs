@@ -78,7 +78,7 @@ namespace TeldeMex.Tests
             {
                 Assert.Equal(new[] { "a.txt", "b.txt" }, zip.Entries.Select(e => e.FileName).OrderBy(n => n));
                 Assert.Equal("note2", zip.Comment);
-                Assert.True(zip["b.txt"].UsesEncryption);
+                Assert.Equal(EncryptionAlgorithm.WinZipAes256, zip["b.txt"].Encryption);
             }
 
             string Missing = Path.Combine(Dir, "none.txt");
@@ -171,6 +171,7 @@ namespace TeldeMex.Tests
             {
                 zip.AddEntry("Tools/Custom/c.txt", "C");
                 zip.AddEntry("Tools/Default/old.txt", "O");
+                zip.AddEntry("Tools/Default_old/d.txt", "D");
                 zip.AddEntry("readme.txt", "R");
                 zip.Save(ZipPath);
             }
@@ -181,6 +182,7 @@ namespace TeldeMex.Tests
             List<string> Names = EntryNames(ZipPath);
             Assert.Contains("Tools/Default/sub/new.txt", Names);
             Assert.Contains("Tools/Custom/c.txt", Names);
+            Assert.Contains("Tools/Default_old/d.txt", Names);
             Assert.DoesNotContain("Tools/Default/old.txt", Names);
 
             string WorkArea = Path.Combine(Dir, "work");
