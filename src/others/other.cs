@@ -22,7 +22,7 @@ namespace others
             return null;
         }
 
-        public static Form xxxxx(Type FormType)
+        public static Form GetOpenForm(Type FormType)
         {
             foreach (Form OpenForm in Application.OpenForms)
             {

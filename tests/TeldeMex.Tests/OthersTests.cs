@@ -57,7 +57,7 @@ namespace TeldeMex.Tests
                 Assert.Null(other.IsFormAlreadyOpen(typeof(ChildForm)));
                 Child.Show();
                 Assert.Same(Child, other.IsFormAlreadyOpen(typeof(ChildForm)));
-                Assert.Same(Child, other.xxxxx(typeof(ChildForm)));
+                Assert.Same(Child, other.GetOpenForm(typeof(ChildForm)));
                 Assert.Null(other.IsFormAlreadyOpen(typeof(Form)));
             }
         }
