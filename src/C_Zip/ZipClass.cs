@@ -35,11 +35,6 @@ namespace C_Zip
                     //Check if path exist
                     if (File.Exists(FileFullPath))
                     {
-                        string path = Path.GetDirectoryName(FileFullPath);
-                        string filename_with_ext = Path.GetFileName(FileFullPath);
-                        string filename_without_ext = Path.GetFileNameWithoutExtension(FileFullPath);
-                        string ext_only = Path.GetExtension(FileFullPath);
-
                         if (KeepDirStructureFlag)
                         {
                             zip.AddFile(FileFullPath);
